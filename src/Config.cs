@@ -65,6 +65,7 @@ namespace Inventario
             new Harmony(Guid).PatchAll();
             gameObject.AddComponent<AccesoRapido>();
             gameObject.AddComponent<Mejoras>();
+            Descargar();
         }
 
         /// <summary>

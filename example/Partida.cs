@@ -254,6 +254,7 @@ public class Partida
         RectTransform cofre = (RectTransform)Hijo("Container", gui.transform, new Vector2(-300f, -200f), new Vector2(600f, 200f)).transform;
 
         var elemento = new GameObject("InventoryElement", typeof(RectTransform), typeof(InventoryElement));
+        ((RectTransform)elemento.transform).sizeDelta = new Vector2(64f, 64f);
         InventoryElement el = elemento.GetComponent<InventoryElement>();
         el.m_icon = Hijo("icon", elemento.transform, Vector2.zero, new Vector2(64f, 64f), typeof(Image)).GetComponent<Image>();
         el.m_amount = Hijo("amount", elemento.transform, new Vector2(0f, -25f), new Vector2(64f, 14f), typeof(TMP_Text)).GetComponent<TMP_Text>();
@@ -270,6 +271,7 @@ public class Partida
         var hud = new GameObject("hud", typeof(RectTransform), typeof(Hud));
         HotkeyBar barra = Hijo("HotKeyBar", hud.transform, new Vector2(0f, -60f), new Vector2(560f, 70f), typeof(HotkeyBar)).GetComponent<HotkeyBar>();
         barra.m_elementPrefab = new GameObject("HotkeyElement", typeof(RectTransform));
+        ((RectTransform)barra.m_elementPrefab.transform).sizeDelta = new Vector2(64f, 64f);
         foreach (string parte in new[] { "icon", "amount", "binding", "durability", "queued", "selected", "equiped" })
             Hijo(parte, barra.m_elementPrefab.transform, Vector2.zero, new Vector2(64f, 64f),
                 parte == "amount" || parte == "binding" ? typeof(TMP_Text) : typeof(Image));

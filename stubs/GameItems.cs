@@ -18,7 +18,6 @@ public struct Vector2i
     public static bool operator !=(Vector2i a, Vector2i b) => !(a == b);
     public override bool Equals(object o) => o is Vector2i v && v == this;
     public override int GetHashCode() => x * 1000 + y;
-    public override string ToString() => x + "," + y;
 }
 
 public class ItemDrop : MonoBehaviour

@@ -110,8 +110,6 @@ namespace UnityEngine
                     AddComponent(t);
         }
 
-        public GameObject() : this("New Game Object") { }
-
         public Transform transform => m_transform;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -209,7 +207,6 @@ namespace UnityEngine
         public Vector3 localScale = new Vector3(1f, 1f, 1f);
 
         public Transform parent => m_parent;
-        public int childCount => m_children.Count;
 
         public Vector3 position
         {

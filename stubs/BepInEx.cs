@@ -100,10 +100,10 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var e = new ConfigEntry<T> { Section = section, Key = key, Description = description, DefaultValue = defaultValue, Value = defaultValue };
+            // A value that does not parse leaves the default.
             if (_leido.TryGetValue((section, key), out string texto))
-                try { e.Value = (T)Leer(texto, typeof(T)); }
-                catch (FormatException) { }
-            _entradas.RemoveAll(x => x.Section == section && x.Key == key);
+                try { e.Value = (T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), texto, true) : Convert.ChangeType(texto, typeof(T), CultureInfo.InvariantCulture)); }
+                catch (Exception) { }
             _entradas.Add(e);
             Save();
             return e;
@@ -125,11 +125,5 @@ namespace BepInEx.Configuration
         }
 
         private static string Escribir(object v) => v is bool b ? (b ? "true" : "false") : Convert.ToString(v, CultureInfo.InvariantCulture);
-
-        private static object Leer(string texto, Type t)
-        {
-            try { return t.IsEnum ? Enum.Parse(t, texto, true) : Convert.ChangeType(texto, t, CultureInfo.InvariantCulture); }
-            catch (ArgumentException e) { throw new FormatException(e.Message); }
-        }
     }
 }

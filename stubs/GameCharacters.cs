@@ -26,6 +26,12 @@ public class Humanoid : Character
     protected Inventory m_inventory = new Inventory("Inventory", 8, 4);
     protected ItemDrop.ItemData m_helmetItem, m_chestItem, m_legItem, m_shoulderItem, m_utilityItem;
     protected ItemDrop.ItemData m_rightItem, m_leftItem, m_ammoItem;
+    /// <summary>
+    /// Every field above that holds a worn or held item.
+    /// </summary>
+    private static readonly System.Reflection.FieldInfo[] Huecos = typeof(Humanoid)
+        .GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+        .Where(f => f.FieldType == typeof(ItemDrop.ItemData)).ToArray();
 
     public Inventory GetInventory() => m_inventory;
 
@@ -77,12 +83,9 @@ public class Humanoid : Character
     {
         if (item == null)
             return;
-        foreach (var campo in new[] { "m_helmetItem", "m_chestItem", "m_legItem", "m_shoulderItem", "m_utilityItem", "m_rightItem", "m_leftItem", "m_ammoItem" })
-        {
-            var f = typeof(Humanoid).GetField(campo, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        foreach (System.Reflection.FieldInfo f in Huecos)
             if (f.GetValue(this) == item)
                 f.SetValue(this, null);
-        }
         item.m_equipped = false;
     }
 }

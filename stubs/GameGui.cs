@@ -89,8 +89,6 @@ public class InventoryGrid : MonoBehaviour
 
     public void UpdateInventory(Inventory inventory, Player player, ItemDrop.ItemData dragItem)
     {
-        if (m_inventory != inventory)
-            m_width = 0;
         m_inventory = inventory;
         UpdateGui(player, dragItem);
     }

@@ -66,13 +66,13 @@ namespace BepInEx.Configuration
     {
         public string Section, Key, Description;
         public object DefaultValue;
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
     }
 
     public class ConfigEntry<T> : ConfigEntryBase
     {
         public T Value { get; set; }
-        public override object BoxedValue { get => Value; set => Value = (T)value; }
+        public override object BoxedValue => Value;
     }
 
     public class ConfigFile

@@ -23,7 +23,7 @@ public class Character : MonoBehaviour
 
 public class Humanoid : Character
 {
-    protected Inventory m_inventory = new Inventory("Inventory", 8, 4);
+    protected Inventory m_inventory = new Inventory(8, 4);
     protected ItemDrop.ItemData m_helmetItem, m_chestItem, m_legItem, m_shoulderItem, m_utilityItem;
     protected ItemDrop.ItemData m_rightItem, m_leftItem, m_ammoItem;
     /// <summary>
@@ -102,12 +102,6 @@ public class Player : Humanoid
     /// Eaten foods by name, with the time each wears off.
     /// </summary>
     private readonly Dictionary<string, float> m_foods = new Dictionary<string, float>();
-
-    private void OnDestroy()
-    {
-        if (m_localPlayer == this)
-            m_localPlayer = null;
-    }
 
     public long GetPlayerID() => m_playerID;
     public float GetMaxCarryWeight() => m_maxCarryWeight;

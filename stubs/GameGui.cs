@@ -24,12 +24,6 @@ public class InventoryGui : MonoBehaviour
 
     private void Awake() => instance = this;
 
-    private void OnDestroy()
-    {
-        if (instance == this)
-            instance = null;
-    }
-
     /// <summary>
     /// Hands in the parts the scene holds.
     /// </summary>
@@ -150,12 +144,6 @@ public class Hud : MonoBehaviour
     public static Hud instance;
 
     private void Awake() => instance = this;
-
-    private void OnDestroy()
-    {
-        if (instance == this)
-            instance = null;
-    }
 }
 
 public class HotkeyBar : MonoBehaviour
@@ -176,12 +164,6 @@ public class MessageHud : MonoBehaviour
 
     private void Awake() => instance = this;
 
-    private void OnDestroy()
-    {
-        if (instance == this)
-            instance = null;
-    }
-
     public void ShowMessage(MessageType type, string text)
     {
         if (type == MessageType.Center)
@@ -200,22 +182,14 @@ public class TextInput : MonoBehaviour
     public static TextInput instance;
     private TextReceiver m_queuedSign;
     private int m_limit;
-    public string m_topic;
 
     private void Awake() => instance = this;
-
-    private void OnDestroy()
-    {
-        if (instance == this)
-            instance = null;
-    }
 
     public static bool IsVisible() => instance != null && instance.m_queuedSign != null;
 
     public void RequestText(TextReceiver sign, string topic, int charLimit)
     {
         m_queuedSign = sign;
-        m_topic = topic;
         m_limit = charLimit;
     }
 

@@ -83,13 +83,12 @@ public class ObjectDB
 
 public class Inventory
 {
-    private readonly string m_name;
     private readonly int m_width;
     private int m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     public System.Action m_onChanged;
 
-    public Inventory(string name, int w, int h) { m_name = name; m_width = w; m_height = h; }
+    public Inventory(int w, int h) { m_width = w; m_height = h; }
 
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;

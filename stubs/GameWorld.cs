@@ -15,7 +15,7 @@ public class Container : MonoBehaviour
     /// </summary>
     public string m_saved = "";
 
-    private void Awake() => m_inventory = new Inventory("Chest", m_width, m_height);
+    private void Awake() => m_inventory = new Inventory(m_width, m_height);
 
     public Inventory GetInventory() => m_inventory;
     public bool IsInUse() => m_inUse;

@@ -18,6 +18,7 @@ public class Partida
     public const int Fotogramas = 3;
 
     private GameObject _cargador;
+    private Container _cofre;
     private int _vistos;
 
     /// <summary>
@@ -38,6 +39,11 @@ public class Partida
 
     public Player Jugador => Player.m_localPlayer;
 
+    /// <summary>
+    /// The chest the inventory window shows, if any.
+    /// </summary>
+    public Container Cofre => InventoryGui.IsVisible() ? _cofre : null;
+
     public void Fotos(int n)
     {
         for (int i = 0; i < n; i++)
@@ -45,7 +51,8 @@ public class Partida
     }
 
     /// <summary>
-    /// Carries out one command line and returns what the player sees after it.
+    /// Carries out one command line and returns what the player sees after it; a line that cannot
+    /// be read gives one line that says why.
     /// </summary>
     public string Orden(string linea)
     {
@@ -54,86 +61,110 @@ public class Partida
             return "";
         string salida = "";
         Inventory inv = Jugador.GetInventory();
-        switch (w[0])
+        try
         {
-            case "keys":
-                Input.Press(w.Skip(1).Select(k => Enum.Parse<KeyCode>(k, true)).ToArray());
-                break;
-            case "hover":
-                Input.mousePosition = new Vector3(int.Parse(w[1]), int.Parse(w[2]), 0f);
-                break;
-            case "type":
-                if (TextInput.IsVisible())
-                    TextInput.instance.OnEnter(linea.Trim().Substring(4).Trim());
-                else
-                    salida = "No text box is open\n";
-                break;
-            case "open":
-                InventoryGui.instance.Show(w.Length > 1 && w[1] == "chest"
-                    ? UnityEngine.Object.FindObjectsOfType<Container>().OrderBy(c => Vector3.Distance(c.transform.position, Jugador.transform.position)).FirstOrDefault()
-                    : null);
-                break;
-            case "close":
-                InventoryGui.instance.Hide();
-                break;
-            case "give":
-                int n = w.Length > 2 ? int.Parse(w[2]) : 1;
-                int dados = Dar(inv, w[1], n);
-                if (dados < n)
-                    salida = "Picked up " + dados + " of " + n + ": inventory full\n";
-                break;
-            case "equip":
-                ItemDrop.ItemData it = inv.GetAllItems().OrderBy(i => i.m_equipped).FirstOrDefault(i => Es(i, w[1]));
-                if (it == null || !Jugador.EquipItem(it))
-                    salida = "Can't equip " + w[1] + "\n";
-                break;
-            case "move":
-                ItemDrop.ItemData mover = inv.GetItemAt(int.Parse(w[1]), int.Parse(w[2]));
-                if (mover != null)
-                    inv.MoveItem(mover, new Vector2i(int.Parse(w[3]), int.Parse(w[4])));
-                else
-                    salida = "Nothing there\n";
-                break;
-            case "chest":
-                var cofre = new GameObject("piece_chest", typeof(Container), typeof(Piece), typeof(ZNetView));
-                cofre.transform.position = Jugador.transform.position + new Vector3(float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture), 0f, 0f);
-                long dueno = w.Length > 4 && w[4] == "other" ? Jugador.GetPlayerID() + 1 : Jugador.GetPlayerID();
-                cofre.GetComponent<Piece>().m_creator = dueno;
-                cofre.GetComponent<ZNetView>().m_owner = dueno;
-                Dar(cofre.GetComponent<Container>().GetInventory(), w[1], int.Parse(w[2]));
-                break;
-            case "wear":
-                ItemDrop.ItemData puesto = inv.GetEquippedItems().FirstOrDefault(i => Es(i, w[1]));
-                if (puesto != null)
-                    puesto.m_durability = float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture) * puesto.GetMaxDurability();
-                else
-                    salida = "Not wearing " + w[1] + "\n";
-                break;
-            case "wait":
-                Fotos((int)Math.Round(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) / Time.deltaTime));
-                break;
-            case "rows":
-                Jugador.SetInventorySize(int.Parse(w[1]));
-                break;
-            case "lang":
-                Localization.instance.SetLanguage(w[1]);
-                break;
-            case "relog":
-                string datos = Jugador.Save();
-                UnityEngine.Object.Destroy(Jugador.gameObject);
-                Engine.RunFrame();
-                Aparecer(datos);
-                break;
-            case "reload":
-                UnityEngine.Object.Destroy(_cargador);
-                Engine.RunFrame();
-                Cargar();
-                break;
-            case "screen":
-                Fotos(Fotogramas);
-                return Mensajes() + Pantallazo();
-            default:
-                return "Unknown command: " + w[0] + "\n";
+            switch (w[0])
+            {
+                case "keys":
+                    Input.Press(w.Skip(1).Select(k => Enum.Parse<KeyCode>(k, true)).ToArray());
+                    break;
+                case "hover":
+                    Input.mousePosition = new Vector3(int.Parse(w[1]), int.Parse(w[2]), 0f);
+                    break;
+                case "type":
+                    if (TextInput.IsVisible())
+                        TextInput.instance.OnEnter(linea.Trim().Substring(4).Trim());
+                    else
+                        salida = "No text box is open\n";
+                    break;
+                case "open":
+                    _cofre = w.Length > 1 && w[1] == "chest"
+                        ? UnityEngine.Object.FindObjectsOfType<Container>().OrderBy(c => Vector3.Distance(c.transform.position, Jugador.transform.position)).FirstOrDefault()
+                        : null;
+                    InventoryGui.instance.Show(_cofre);
+                    break;
+                case "close":
+                    InventoryGui.instance.Hide();
+                    break;
+                case "give":
+                    int n = w.Length > 2 ? int.Parse(w[2]) : 1;
+                    int dados = Dar(inv, w[1], n);
+                    if (dados < n)
+                        salida = "Picked up " + dados + " of " + n + ": inventory full\n";
+                    break;
+                case "equip":
+                    ItemDrop.ItemData it = inv.GetAllItems().OrderBy(i => i.m_equipped).FirstOrDefault(i => Es(i, w[1]));
+                    if (it == null || !Jugador.EquipItem(it))
+                        salida = "Can't equip " + w[1] + "\n";
+                    break;
+                case "move":
+                    ItemDrop.ItemData mover = inv.GetItemAt(int.Parse(w[1]), int.Parse(w[2]));
+                    if (mover != null)
+                        inv.MoveItem(mover, new Vector2i(int.Parse(w[3]), int.Parse(w[4])));
+                    else
+                        salida = "Nothing there\n";
+                    break;
+                case "put":
+                    ItemDrop.ItemData poner = inv.GetItemAt(int.Parse(w[1]), int.Parse(w[2]));
+                    var hueco = new Vector2i(int.Parse(w[3]), int.Parse(w[4]));
+                    if (Cofre == null)
+                        salida = "No chest is open\n";
+                    else if (poner == null)
+                        salida = "Nothing there\n";
+                    else
+                    {
+                        if (poner.m_equipped)
+                            Jugador.UnequipItem(poner);
+                        Cofre.GetInventory().MoveItemFrom(inv, poner, hueco);
+                    }
+                    break;
+                case "chest":
+                    int cuantos = int.Parse(w[2]);
+                    float lejos = float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture);
+                    var cofre = new GameObject("piece_chest", typeof(Container), typeof(Piece), typeof(ZNetView));
+                    cofre.transform.position = Jugador.transform.position + new Vector3(lejos, 0f, 0f);
+                    long dueno = w.Length > 4 && w[4] == "other" ? Jugador.GetPlayerID() + 1 : Jugador.GetPlayerID();
+                    cofre.GetComponent<Piece>().m_creator = dueno;
+                    cofre.GetComponent<ZNetView>().m_owner = dueno;
+                    Dar(cofre.GetComponent<Container>().GetInventory(), w[1], cuantos);
+                    break;
+                case "wear":
+                    ItemDrop.ItemData puesto = inv.GetEquippedItems().FirstOrDefault(i => Es(i, w[1]));
+                    if (puesto != null)
+                        puesto.m_durability = float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture) * puesto.GetMaxDurability();
+                    else
+                        salida = "Not wearing " + w[1] + "\n";
+                    break;
+                case "wait":
+                    Fotos((int)Math.Round(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) / Time.deltaTime));
+                    break;
+                case "rows":
+                    Jugador.SetInventorySize(int.Parse(w[1]));
+                    break;
+                case "lang":
+                    Localization.instance.SetLanguage(w[1]);
+                    break;
+                case "relog":
+                    string datos = Jugador.Save();
+                    UnityEngine.Object.Destroy(Jugador.gameObject);
+                    Engine.RunFrame();
+                    Aparecer(datos);
+                    break;
+                case "reload":
+                    UnityEngine.Object.Destroy(_cargador);
+                    Engine.RunFrame();
+                    Cargar();
+                    break;
+                case "screen":
+                    Fotos(Fotogramas);
+                    return Mensajes() + Pantallazo();
+                default:
+                    return "Unknown command: " + w[0] + "\n";
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
+        {
+            return "Can't read \"" + linea.Trim() + "\": " + (e is IndexOutOfRangeException ? "a value is missing" : e.Message) + "\n";
         }
         Fotos(Fotogramas);
         return salida + Mensajes() + Rejilla();
@@ -290,15 +321,23 @@ public class Partida
     }
 
     /// <summary>
-    /// The inventory row by row; E marks the equipment row, A the ammo row, * a worn item.
+    /// The inventory row by row, then the open chest's rows after a C; E marks the equipment row,
+    /// A the ammo row, * a worn item.
     /// </summary>
     public string Rejilla()
     {
         Inventory inv = Jugador.GetInventory();
+        int h = inv.GetHeight();
+        string filas = Filas(inv, y => y.ToString().PadLeft(2) + (y == h - 2 ? 'E' : y == h - 1 ? 'A' : ' '));
+        return Cofre == null ? filas : filas + Filas(Cofre.GetInventory(), y => "C" + y.ToString().PadLeft(2));
+    }
+
+    private static string Filas(Inventory inv, Func<int, string> marca)
+    {
         var sb = new StringBuilder();
         for (int y = 0; y < inv.GetHeight(); y++)
         {
-            sb.Append(y.ToString().PadLeft(2)).Append(y == inv.GetHeight() - 2 ? 'E' : y == inv.GetHeight() - 1 ? 'A' : ' ').Append('|');
+            sb.Append(marca(y)).Append('|');
             for (int x = 0; x < inv.GetWidth(); x++)
             {
                 ItemDrop.ItemData it = inv.GetItemAt(x, y);
@@ -329,6 +368,8 @@ public class Partida
         sb.Append(new string(' ', 2 * nivel)).Append(t.name);
         if (t is RectTransform rt)
             sb.Append(' ').Append(rt.anchoredPosition).Append(' ').Append(rt.sizeDelta);
+        if (t.localScale.x != 1f)
+            sb.Append(" scale ").Append(t.localScale.x.ToString(System.Globalization.CultureInfo.InvariantCulture));
         TMP_Text texto = t.GetComponent<TMP_Text>();
         if (texto != null && texto.enabled)
             sb.Append(" \"").Append(texto.text).Append('"');

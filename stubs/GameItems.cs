@@ -200,6 +200,35 @@ public class Inventory
         Changed();
     }
 
+    /// <summary>
+    /// A drag from another inventory onto slot pos of this one, by the rule of MoveItem: what does
+    /// not fit onto an equal stack stays where it was, and an item in the way goes to the other
+    /// inventory in its place.
+    /// </summary>
+    public void MoveItemFrom(Inventory from, ItemDrop.ItemData item, Vector2i pos)
+    {
+        ItemDrop.ItemData alli = GetItemAt(pos.x, pos.y);
+        if (alli != null && Pilas(item).Contains(alli))
+        {
+            int n = System.Math.Min(item.m_stack, alli.m_shared.m_maxStackSize - alli.m_stack);
+            alli.m_stack += n;
+            from.RemoveItem(item, n);
+        }
+        else
+        {
+            if (alli != null)
+            {
+                m_inventory.Remove(alli);
+                alli.m_gridPos = item.m_gridPos;
+                from.m_inventory.Add(alli);
+            }
+            from.RemoveItem(item);
+            item.m_gridPos = pos;
+            m_inventory.Add(item);
+        }
+        Changed();
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Changed() => m_onChanged?.Invoke();
 

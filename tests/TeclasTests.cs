@@ -29,11 +29,10 @@ public class TeclasTests : Base
     public void Sort_WithShiftSortsTheOpenChestAndRowZeroWhenAsked()
     {
         Con("IncluirBarra1a8", "true");
-        O("chest Wood 5 3", "give Club", "give Berries 5", "open chest");
-        Container cofre = Object.FindObjectsOfType<Container>().Single();
-        cofre.GetInventory().GetAllItems()[0].m_gridPos = new Vector2i(4, 1);
-        Assert.Contains("» Chest sorted", O("keys LeftShift O"));
-        Assert.NotNull(cofre.GetInventory().GetItemAt(0, 0));
+        O("chest Wood 5 3", "give Club", "give Club", "give Berries 5", "open chest", "put 0 0 4 1");
+        string salida = O("keys LeftShift O");
+        Assert.Contains("» Chest sorted", salida);
+        Assert.Contains("C 0|Club         |Wood 5       |.", salida);
         O("keys O");
         Assert.Equal("Club", En(0, 0));
         Assert.Equal("Berries 5", En(1, 0));

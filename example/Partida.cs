@@ -113,9 +113,9 @@ public class Partida
                         salida = "Nothing there\n";
                     else
                     {
+                        Cofre.GetInventory().MoveItemFrom(inv, poner, hueco);
                         if (poner.m_equipped)
                             Jugador.UnequipItem(poner);
-                        Cofre.GetInventory().MoveItemFrom(inv, poner, hueco);
                     }
                     break;
                 case "chest":

@@ -18,7 +18,6 @@ public class Partida
     public const int Fotogramas = 3;
 
     private GameObject _cargador;
-    private Container _cofre;
     private int _vistos;
 
     /// <summary>
@@ -40,9 +39,11 @@ public class Partida
     public Player Jugador => Player.m_localPlayer;
 
     /// <summary>
-    /// The chest the inventory window shows, if any.
+    /// The chest the inventory window shows, if any, read from the window as the plugin reads it.
     /// </summary>
-    public Container Cofre => InventoryGui.IsVisible() ? _cofre : null;
+    public Container Cofre => CofreAbierto.GetValue(InventoryGui.instance) as Container;
+
+    private static readonly System.Reflection.FieldInfo CofreAbierto = HarmonyLib.AccessTools.Field(typeof(InventoryGui), "m_currentContainer");
 
     public void Fotos(int n)
     {
@@ -78,10 +79,9 @@ public class Partida
                         salida = "No text box is open\n";
                     break;
                 case "open":
-                    _cofre = w.Length > 1 && w[1] == "chest"
+                    InventoryGui.instance.Show(w.Length > 1 && w[1] == "chest"
                         ? UnityEngine.Object.FindObjectsOfType<Container>().OrderBy(c => Vector3.Distance(c.transform.position, Jugador.transform.position)).FirstOrDefault()
-                        : null;
-                    InventoryGui.instance.Show(_cofre);
+                        : null);
                     break;
                 case "close":
                     InventoryGui.instance.Hide();

@@ -212,7 +212,14 @@ namespace Inventario {
             // While nm is 0 this branch is entered on every call, but it only sets the same fields
             // again.
             if (_municion == null || _municionHecha != nm) {
-                if (_municion != null) Object.Destroy(_municion.gameObject);
+                if (_municion != null) {
+                    // The slots placed in the old panel go back to the grid root first, or they
+                    // would be destroyed with it while the grid still lists them.
+                    var raiz = HarmonyLib.AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
+                    foreach (InventoryElement te in lista)
+                        if (te != null && te.transform.parent == _municion) te.transform.SetParent(raiz, false);
+                    Object.Destroy(_municion.gameObject);
+                }
                 _municion = null;
                 _municionHecha = nm;
                 if (nm > 0) {

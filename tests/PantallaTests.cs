@@ -42,6 +42,12 @@ public class PantallaTests : Base
         Opciones.Municion.Value = 2;
         J.Fotos(2);
         Assert.Equal(2, Ver("pi_panel_municion").transform.Cast<Transform>().Count(t => t.name.StartsWith("slot") && t.gameObject.activeSelf));
+        // Slots hidden when the count shrinks or drops to 0 are not lost with the old panel.
+        Opciones.Municion.Value = 0;
+        J.Fotos(2);
+        Opciones.Municion.Value = 3;
+        J.Fotos(2);
+        Assert.Equal(3, Ver("pi_panel_municion").transform.Cast<Transform>().Count(t => t.name.StartsWith("slot") && t.gameObject.activeSelf));
     }
 
     [Fact]

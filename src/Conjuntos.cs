@@ -42,7 +42,7 @@ namespace Inventario
                 // skipped without a message.
                 if (it != null && !p.IsItemEquiped(it) && p.EquipItem(it)) puestas++;
             }
-            Util.Aviso(Txt.T("Conjunto ", "Set ") + n + Txt.T(" puesto", " equipped"));
+            Util.Aviso(Txt.T("Conjunto ", "Set ") + n + Txt.T(" puesto (", " equipped (") + puestas + Txt.T(" piezas)", " pieces)"));
         }
     }
 }

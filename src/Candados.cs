@@ -15,7 +15,7 @@ using UnityEngine.UI;
 namespace Inventario
 {
     // =========================================================================
-    // 6) Candados por hueco, con persistencia en el jugador
+    // Candados por hueco, con persistencia en el jugador
     // =========================================================================
     internal static class Candados
     {

@@ -99,7 +99,7 @@ namespace Inventario
     }
 
     // =========================================================================
-    // 1) Los espacios fijos
+    // Los espacios fijos
     // =========================================================================
     internal static class Equipo
     {
@@ -459,7 +459,7 @@ namespace Inventario
     }
 
     // =========================================================================
-    // 2) El juego rellena solo
+    // El juego rellena solo
     // =========================================================================
     [HarmonyPatch(typeof(Inventory), "FindEmptySlot")]
     internal static class ParcheHuecoLibre
@@ -550,7 +550,7 @@ namespace Inventario
     }
 
     // =========================================================================
-    // 3) Una etiqueta con el nombre de cada hueco de la fila de equipo
+    // Una etiqueta con el nombre de cada hueco de la fila de equipo
     // =========================================================================
     [HarmonyPatch(typeof(InventoryGrid), "UpdateGui")]
     internal static class ParcheNombres

@@ -573,7 +573,7 @@ namespace Inventario
 
             int fila = Equipo.Fila(inv);
             int ancho = inv.GetWidth();
-            for (int x = 0; x < Math.Min(8, ancho); x++)
+            for (int x = 0; x < Math.Min(Equipo.PrimerRapido + Equipo.Rapidos, ancho); x++)
             {
                 // Elements are read as laid out row by row, so slot (x, fila) is element
                 // fila*width+x. For example, width 8, row 4, x 2 is element 34. Out-of-range or

@@ -126,7 +126,7 @@ namespace Inventario
                 int fila = Equipo.Fila(inv);
                 // Columns 5 to 7 of the Equipo.Fila row are checked left to right. At most one
                 // item is eaten per check: the first edible one CanEat accepts.
-                for (int x = 5; x <= 7; x++)
+                for (int x = Equipo.PrimerRapido; x < Equipo.PrimerRapido + Equipo.Rapidos; x++)
                 {
                     ItemDrop.ItemData it = inv.GetItemAt(x, fila);
                     if (it == null || it.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Consumable) continue;

@@ -186,21 +186,21 @@ namespace Inventario {
                 // the quick panel's x offset of 178 - 250 = -72 aligns their right edges, and it
                 // starts 8 below the equipment panel.
                 var sz0 = new Vector2(2 * Pad + 2 * s + Hueco, 2 * Pad + 3 * (Etiq + s));
-                var sz1 = new Vector2(2 * Pad + 3 * s + 12f, 2 * Pad + Etiq + s);
+                var sz1 = new Vector2(2 * Pad + Equipo.Rapidos * s + 12f, 2 * Pad + Etiq + s);
                 _equipo = Panel(pl, "pi_panel_equipo", pos, sz0);
                 _rapido = Panel(pl, "pi_panel_rapido", pos + new Vector2(sz0.x - sz1.x, -sz0.y - 8f), sz1);
 
                 // Backgrounds are created before any slot is moved in, so the slots, added later
                 // as children, draw on top of them.
-                for (int x = 0; x < 5; x++) Fondo(_equipo, CentroEquipo(x, s), s);
-                for (int i = 0; i < 3; i++) Fondo(_rapido, CentroRapido(i, s), s);
+                for (int x = 0; x < Equipo.Huecos; x++) Fondo(_equipo, CentroEquipo(x, s), s);
+                for (int i = 0; i < Equipo.Rapidos; i++) Fondo(_rapido, CentroRapido(i, s), s);
 
                 TMP_Text molde = null;
                 // The first element with an amount text serves as the label template; without one
                 // the panels get no labels.
                 foreach (InventoryElement te in lista) if (te != null && te.m_amount != null) { molde = te.m_amount; break; }
                 if (molde != null) {
-                    for (int x = 0; x < 5; x++)
+                    for (int x = 0; x < Equipo.Huecos; x++)
                         Etiqueta(_equipo, molde, NombreEquipo(x), CentroEquipo(x, s) + new Vector2(0, s / 2f + 9f));
                     TMP_Text et = Etiqueta(_rapido, molde, Txt.T("Comida", "Food"), new Vector2(sz1.x / 2f, -19f));
                     ((RectTransform)et.transform).sizeDelta = new Vector2(sz1.x, Etiq);
@@ -269,15 +269,15 @@ namespace Inventario {
                 InventoryElement te = lista[i];
                 // Slots 0 to 4 of the equipment row go to the equipment panel and 5 to 7 to the
                 // quick panel; with a row width of 10, slots 8 and 9 are hidden.
-                bool equipo = x < 5;
-                bool rpd = !equipo && x - 5 < 3;
+                bool equipo = x < Equipo.Huecos;
+                bool rpd = !equipo && x - Equipo.PrimerRapido < Equipo.Rapidos;
                 RectTransform destino = equipo ? _equipo : (rpd ? _rapido : null);
                 if (destino == null) { te.gameObject.SetActive(false); continue; }
                 var rt = (RectTransform)te.transform;
                 if (rt.parent != destino) rt.SetParent(destino, false);
                 rt.anchorMax = rt.anchorMin = new Vector2(0f, 1f);
                 rt.pivot = new Vector2(0.5f, 0.5f);
-                rt.anchoredPosition = equipo ? CentroEquipo(x, s) : CentroRapido(x - 5, s);
+                rt.anchoredPosition = equipo ? CentroEquipo(x, s) : CentroRapido(x - Equipo.PrimerRapido, s);
                 // La etiqueta del nombre sólo estorba aquí: el panel ya lleva la suya.
                 Transform rotulo = te.transform.Find("pi_etiqueta");
                 if (rotulo != null) rotulo.gameObject.SetActive(false);

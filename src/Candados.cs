@@ -29,7 +29,7 @@ namespace Inventario
         {
             HashSet<string> s = new HashSet<string>();
             if (p != null && p.m_customData.TryGetValue(Clave, out string txt))
-                foreach (string a in txt.Split(new[] { ';' }))
+                foreach (string a in txt.Split(';'))
                     if (a.Length > 0)
                         s.Add(a);
             return s;
@@ -38,18 +38,18 @@ namespace Inventario
         public static bool Tiene(Player p, Vector2i pos)
         {
             // Example: position (3, 1) is matched as "3,1".
-            return Lista(p).Contains(pos.x.ToString() + "," + pos.y.ToString());
+            return Lista(p).Contains(pos.x + "," + pos.y);
         }
 
         public static void Alternar(Player p, Vector2i pos)
         {
             HashSet<string> s = Lista(p);
-            string clave = pos.x.ToString() + "," + pos.y.ToString();
+            string clave = pos.x + "," + pos.y;
             // Remove returns false when the position was not locked, and the same call then adds
             // it.
             if (!s.Remove(clave))
                 s.Add(clave);
-            p.m_customData[Clave] = string.Join(";", s.ToArray());
+            p.m_customData[Clave] = string.Join(";", s);
             Util.Aviso(s.Contains(clave) ? Txt.T("Hueco con candado", "Slot locked") : Txt.T("Candado quitado", "Slot unlocked"));
         }
     }

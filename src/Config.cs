@@ -428,10 +428,10 @@ namespace Inventario
         private static void Prefix(Player __instance)
         {
             if (Plugin.Activo.Value)
+            {
                 Equipo.Cargando = true;
-
-            if (Plugin.Activo.Value)
                 __instance.GetInventory()?.SetHeight(Math.Max(__instance.GetInventory().GetHeight(), 15));
+            }
         }
     }
 
@@ -650,8 +650,7 @@ namespace Inventario
             if (inv == null || inv.GetHeight() < 5)
                 return;
 
-            int fila = Equipo.Fila(inv);
-            Dibujar(inv, fila);
+            Dibujar(inv, Equipo.Fila(inv));
         }
 
         private void Mostrar(bool si)

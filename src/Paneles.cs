@@ -170,7 +170,7 @@ namespace Inventario {
             // m_player is private, so it is read by reflection; without the player panel there is
             // nowhere to place the panels, and nothing changes.
             RectTransform pl = InventoryGui.instance != null
-                ? HarmonyLib.AccessTools.Field(typeof(InventoryGui), "m_player").GetValue(InventoryGui.instance) as RectTransform : null;
+                ? AccessTools.Field(typeof(InventoryGui), "m_player").GetValue(InventoryGui.instance) as RectTransform : null;
             if (pl == null) return;
 
             // The grid's slot pitch sizes every panel, background and slot position below.
@@ -215,7 +215,7 @@ namespace Inventario {
                 if (_municion != null) {
                     // The slots placed in the old panel go back to the grid root first, or they
                     // would be destroyed with it while the grid still lists them.
-                    var raiz = HarmonyLib.AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
+                    var raiz = AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
                     foreach (InventoryElement te in lista)
                         if (te != null && te.transform.parent == _municion) te.transform.SetParent(raiz, false);
                     Object.Destroy(_municion.gameObject);
@@ -283,22 +283,22 @@ namespace Inventario {
                 if (rotulo != null) rotulo.gameObject.SetActive(false);
             }
 
-            var board = HarmonyLib.AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
+            var board = AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
             // The grid root's height is cut to fe rows, e.g. 280 for fe = 4 and s = 70, so it
             // covers only the rows above the equipment row.
             if (board != null) board.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, fe * s);
         }
     }
 
-    [HarmonyLib.HarmonyPatch(typeof(InventoryGrid), "UpdateGui")]
+    [HarmonyPatch(typeof(InventoryGrid), "UpdateGui")]
     internal static class ParchePaneles {
-        private static readonly FieldInfo Elementos = HarmonyLib.AccessTools.Field(typeof(InventoryGrid), "m_elements");
+        private static readonly FieldInfo Elementos = AccessTools.Field(typeof(InventoryGrid), "m_elements");
 
         /// <summary>
         /// Lower priority makes this postfix run after normal-priority postfixes on UpdateGui, so
         /// its placement is applied after theirs.
         /// </summary>
-        [HarmonyLib.HarmonyPriority(HarmonyLib.Priority.LowerThanNormal)]
+        [HarmonyPriority(Priority.LowerThanNormal)]
         private static void Postfix(InventoryGrid __instance) {
             Inventory inv = __instance.GetInventory();
             if (!Paneles.Activos(inv)) return;

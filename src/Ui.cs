@@ -20,8 +20,8 @@ namespace Inventario
     // =========================================================================
     internal static class Opciones
     {
-        public static ConfigEntry<UnityEngine.KeyCode> TeclaOrdenar;
-        public static ConfigEntry<UnityEngine.KeyCode> TeclaCandado, TeclaCofres, TeclaBuscar;
+        public static ConfigEntry<KeyCode> TeclaOrdenar;
+        public static ConfigEntry<KeyCode> TeclaCandado, TeclaCofres, TeclaBuscar;
         /// <summary>
         /// Read through Equipo.HuecosMunicion, which clamps it to 0-8.
         /// </summary>

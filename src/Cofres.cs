@@ -30,7 +30,7 @@ namespace Inventario
             Inventory inv = p.GetInventory();
             // tocados is a set, so a chest that receives several items is counted once in the
             // message.
-            int mesa = Equipo.Fila(inv), movidos = 0; var tocados = new HashSet<Container>();
+            int fila = Equipo.Fila(inv), movidos = 0; var tocados = new HashSet<Container>();
             // Tombstones and names containing "feeder" are excluded. A chest in use is allowed
             // only if it is the one the player has open.
             List<Container> cerca = UnityEngine.Object.FindObjectsOfType<Container>()
@@ -58,8 +58,8 @@ namespace Inventario
             // The inventory is copied to a list because items are removed from it inside the loop.
             foreach (ItemDrop.ItemData it in inv.GetAllItems().ToList())
             {
-                // Row 0 and every row from mesa upward stay with the player.
-                if (it.m_gridPos.y == 0 || it.m_gridPos.y >= mesa) continue;     // barra de acción y zona rápida
+                // Row 0 and every row from the equipment row on stay with the player.
+                if (it.m_gridPos.y == 0 || it.m_gridPos.y >= fila) continue;     // barra de acción y zona rápida
                 // Lock keys use the "x,y" format that Candados.Lista returns.
                 if (candados.Contains(it.m_gridPos.x + "," + it.m_gridPos.y)) continue;   // un objeto bloqueado no se va a los cofres
                 if (p.IsItemEquiped(it)) continue;

@@ -77,10 +77,10 @@ namespace Inventario
             InventoryGui gui = InventoryGui.instance;
             if (gui != null)
             {
-                RectTransform pie = AccessTools.Field(typeof(InventoryGui), "m_player")
+                RectTransform panel = AccessTools.Field(typeof(InventoryGui), "m_player")
                     .GetValue(gui) as RectTransform;
-                if (pie != null)
-                    foreach (Transform hijo in pie.Cast<Transform>().ToList())
+                if (panel != null)
+                    foreach (Transform hijo in panel.Cast<Transform>().ToList())
                         if (hijo.name.StartsWith("pi_panel_"))
                             UnityEngine.Object.Destroy(hijo.gameObject);
 

@@ -122,7 +122,7 @@ namespace Inventario
             }
             if (Opciones.ComerSolo.Value)
             {
-                // solo la fila de comida de la mesa y en orden; solo lo que da comida
+                // solo los huecos de comida y en orden; solo lo que da comida
                 int fila = Equipo.Fila(inv);
                 // Columns 5 to 7 of the Equipo.Fila row are checked left to right. At most one
                 // item is eaten per check: the first edible one CanEat accepts.

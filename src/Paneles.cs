@@ -175,7 +175,7 @@ namespace Inventario {
 
             // The grid's slot pitch sizes every panel, background and slot position below.
             float s = grid.m_elementSpace;
-            int fe = Equipo.Fila(inv), huecos = inv.GetWidth();
+            int fe = Equipo.Fila(inv), ancho = inv.GetWidth();
             var pos = new Vector2(X.Value, Y.Value);
 
             // Unity's null test is also true for a destroyed object, so the panels are built again
@@ -246,8 +246,8 @@ namespace Inventario {
             // In the ammo row the first nm slots go into the ammo panel and the rest are hidden; a
             // negative row makes every index fail the bounds check.
             int fm = Equipo.FilaMunicion(inv);
-            for (int x = 0; x < huecos; x++) {
-                int i = fm * huecos + x;
+            for (int x = 0; x < ancho; x++) {
+                int i = fm * ancho + x;
                 if (i < 0 || i >= lista.Count || lista[i] == null) continue;
                 InventoryElement te = lista[i];
                 if (_municion == null || x >= nm) { te.gameObject.SetActive(false); continue; }
@@ -263,8 +263,8 @@ namespace Inventario {
                 rt.anchoredPosition = CentroRapido(x, s);
             }
 
-            for (int x = 0; x < huecos; x++) {
-                int i = fe * huecos + x;
+            for (int x = 0; x < ancho; x++) {
+                int i = fe * ancho + x;
                 if (i < 0 || i >= lista.Count || lista[i] == null) continue;
                 InventoryElement te = lista[i];
                 // Slots 0 to 4 of the equipment row go to the equipment panel and 5 to 7 to the

@@ -48,11 +48,11 @@ namespace Inventario
         private static void Postfix(InventoryGrid __instance)
         {
             Player p = Player.m_localPlayer;
-            Inventory dueno = __instance.GetInventory();
-            if (p == null || dueno == null || !Plugin.Activo.Value) return;
+            Inventory inv = __instance.GetInventory();
+            if (p == null || inv == null || !Plugin.Activo.Value) return;
             var lista = Elementos.GetValue(__instance) as List<InventoryElement>;
             if (lista == null) return;
-            bool mio = dueno == p.GetInventory();
+            bool mio = inv == p.GetInventory();
             // cand is null for other grids. The mio && check below keeps it from being used there.
             HashSet<string> cand = mio ? Candados.Lista(p) : null;
             foreach (InventoryElement el in lista)
@@ -61,7 +61,7 @@ namespace Inventario
                 Vector2i v = el.Position;
                 Marca(el, "pi_candado", mio && cand.Contains(v.x + "," + v.y), new Color(1f, 0.78f, 0.25f, 0.95f), true);
                 // Search highlights also apply to chest grids.
-                Marca(el, "pi_busca", Buscador.Coincide(dueno.GetItemAt(v.x, v.y)), new Color(0.30f, 1f, 0.40f, 0.28f), false);
+                Marca(el, "pi_busca", Buscador.Coincide(inv.GetItemAt(v.x, v.y)), new Color(0.30f, 1f, 0.40f, 0.28f), false);
             }
         }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 14 to 18: durability and weight warnings, auto-eat, language and a clean reload.
+/// Durability and weight warnings, auto-eat, language and a clean reload.
 /// </summary>
 public class AvisosTests : Base
 {

@@ -4,7 +4,7 @@ using HarmonyLib;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 to 5: loading, rows, auto-fill, worn gear and ammo.
+/// Loading, rows, auto-fill, worn gear and ammo.
 /// </summary>
 public class FilasTests : Base
 {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 6 to 8: row labels, side panels and the quick strip.
+/// Row labels, side panels and the quick strip.
 /// </summary>
 public class PantallaTests : Base
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 9 to 13: sort, locks, search, store in chests and gear sets.
+/// Sort, locks, search, store in chests and gear sets.
 /// </summary>
 public class TeclasTests : Base
 {

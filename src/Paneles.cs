@@ -177,6 +177,7 @@ namespace Inventario {
             float s = grid.m_elementSpace;
             int fe = Equipo.Fila(inv), ancho = inv.GetWidth();
             var pos = new Vector2(X.Value, Y.Value);
+            var board = AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
 
             // Unity's null test is also true for a destroyed object, so the panels are built again
             // if they were destroyed.
@@ -215,9 +216,8 @@ namespace Inventario {
                 if (_municion != null) {
                     // The slots placed in the old panel go back to the grid root first, or they
                     // would be destroyed with it while the grid still lists them.
-                    var raiz = AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
                     foreach (InventoryElement te in lista)
-                        if (te != null && te.transform.parent == _municion) te.transform.SetParent(raiz, false);
+                        if (te != null && te.transform.parent == _municion) te.transform.SetParent(board, false);
                     Object.Destroy(_municion.gameObject);
                 }
                 _municion = null;
@@ -283,7 +283,6 @@ namespace Inventario {
                 if (rotulo != null) rotulo.gameObject.SetActive(false);
             }
 
-            var board = AccessTools.Field(typeof(InventoryGrid), "m_gridRoot").GetValue(grid) as RectTransform;
             // The grid root's height is cut to fe rows, e.g. 280 for fe = 4 and s = 70, so it
             // covers only the rows above the equipment row.
             if (board != null) board.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, fe * s);
